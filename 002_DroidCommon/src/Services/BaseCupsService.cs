@@ -5,8 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Content.PM;
-using Android.Net;
-using Android.Net.Wifi;
 using Android.OS;
 using Android.PrintServices;
 using Android.Print;

@@ -59,6 +59,20 @@ namespace Evritro.Mobile.SppMobile.Droid
             DoneTitle = _stringService.GetString("Settings_DoneButtonText");
         }
 
+        public void Show()
+        {
+            var context = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
+            var adminModeSwitch = new Android.Widget.Switch(context) { Text = AdminModeSwitchTitle, Checked = _settings.AdminModeEnabled };
+            adminModeSwitch.CheckedChange += Checkbox_CheckedChange;
+
+            new Android.App.AlertDialog.Builder(context)
+                .SetTitle(Title)
+                .SetMessage(AdminModeTitle + "\n" + AdminModeNote)
+                .SetView(adminModeSwitch)
+                .SetPositiveButton(DoneTitle, (sender, e) => { })
+                .Show();
+        }
+
         private void Checkbox_CheckedChange(object sender, Android.Widget.CompoundButton.CheckedChangeEventArgs e)
         {
             _settings.AdminModeEnabled = e.IsChecked;

@@ -18,6 +18,7 @@ namespace Evritro.Mobile.SppMobile.Droid.Extensions
                     .AddSingleton<IResourceModule, EvritroDroidResources>()
                     .AddSingleton<IBranding, EvritroBranding>()
                     .AddSingleton<ISettingsDialog, AndroidSettingsDialog>()
+                    .AddSingleton<IDisplayInfo, AndroidDisplayInfo>()
                     .AddSingleton<IReadOnlyCollection<ICloudEnvironment>>(serviceProvider =>
                         CloudEnvironments.Beacon);
 
