@@ -12,6 +12,8 @@ using Evritro.Mobile.SppMobile.Interfaces;
 using Evritro.Mobile.SppMobile.Localization;
 using Microsoft.Extensions.DependencyInjection;
 using MonkeyCache.FileStore;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace SppMobile.Tests
@@ -42,6 +44,10 @@ namespace SppMobile.Tests
             Assert.True(application.Resources.TryGetValue("EvritroMarigold", out var marigold));
             Assert.Equal("#FFFFC300", marigold.ToString());
             Assert.Same(activity, BaseMainActivity.Instance);
+            Assert.Contains(Android.Views.WindowFeatures.ActionBar, activity.Window.Features);
+            Assert.Equal(1080, activity.Container.GetRequiredService<IDisplayInfo>().GetWidth());
+            Assert.Equal("ColorDrawable #00000000", Platform.CreateRendererWithContext(new Entry(), activity).View.Background.ToString());
+            Assert.Equal("GradientDrawable stroke 0px #00000000", Platform.CreateRendererWithContext(new Picker(), activity).View.Background.ToString());
 
             activity.PerformDestroy();
 
