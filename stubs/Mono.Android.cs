@@ -66,7 +66,6 @@ namespace Android.App
         public Views.Window Window { get; } = new Views.Window();
         public bool IsTaskRoot { get; private set; } = true;
         public bool IsFinishing { get; private set; }
-        public bool IsDestroyed { get; private set; }
 
         /// <summary>Framework entry: binds the activity to its application and task.</summary>
         public void Attach(Application application, bool isTaskRoot = true)
@@ -81,7 +80,7 @@ namespace Android.App
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnResume() { }
-        protected virtual void OnDestroy() => IsDestroyed = true;
+        protected virtual void OnDestroy() { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Content.PM.Permission[] grantResults) { }
         public void Finish() => IsFinishing = true;
     }
@@ -233,7 +232,7 @@ namespace Android.OS
         }
     }
 
-    public class ParcelFileDescriptor : IDisposable
+    public class ParcelFileDescriptor
     {
         private readonly FileStream _stream;
 
@@ -241,7 +240,6 @@ namespace Android.OS
         public ParcelFileDescriptor(string path) => _stream = File.OpenRead(path);
 
         public void Close() => _stream.Dispose();
-        public void Dispose() => Close();
 
         public class AutoCloseInputStream : Java.IO.InputStream
         {
@@ -603,9 +601,6 @@ namespace Android.PrintServices
 
         public bool IsQueued => Info.State == PrintJobInfo.StateQueued;
         public bool IsStarted => Info.State == PrintJobInfo.StateStarted;
-        public bool IsCompleted => Info.State == PrintJobInfo.StateCompleted;
-        public bool IsFailed => Info.State == PrintJobInfo.StateFailed;
-        public bool IsCancelled => Info.State == PrintJobInfo.StateCanceled;
 
         public bool Start() => SetState(PrintJobInfo.StateStarted, null, IsQueued);
         public bool Complete() => SetState(PrintJobInfo.StateCompleted, null, IsStarted);
