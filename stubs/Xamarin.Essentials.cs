@@ -13,9 +13,8 @@ namespace Xamarin.Essentials
 
     public static class Platform
     {
-        public static global::Android.App.Activity CurrentActivity { get; private set; }
-
-        public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle) => CurrentActivity = activity;
+        /// <summary>The stand-in's preferences and version tracking find the app through Application.Context, so there is nothing to keep.</summary>
+        public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle) { }
 
         /// <summary>Completes pending permission requests; the stand-in device grants without asking, so none are pending.</summary>
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults) { }
