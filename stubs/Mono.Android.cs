@@ -859,7 +859,7 @@ namespace Java.Lang
 
 namespace Java.Util
 {
-    /// <summary>The device locale, which follows LANG (de_CH.UTF-8 gives de_CH).</summary>
+    /// <summary>The device locale, a setting of the device: $ANDROID_LOCALE (de_CH.UTF-8 gives de_CH), else en_US.</summary>
     public sealed class Locale
     {
         private readonly string _name;
@@ -870,8 +870,8 @@ namespace Java.Util
         {
             get
             {
-                var lang = System.Environment.GetEnvironmentVariable("LANG")?.Split('.', '@')[0];
-                return new Locale(string.IsNullOrEmpty(lang) || lang == "C" || lang == "POSIX" ? "en_US" : lang);
+                var locale = System.Environment.GetEnvironmentVariable("ANDROID_LOCALE")?.Split('.', '@')[0];
+                return new Locale(string.IsNullOrEmpty(locale) ? "en_US" : locale);
             }
         }
 

@@ -38,6 +38,7 @@ switch (args.FirstOrDefault())
         Console.WriteLine($"Brand colours: {loaded.Resources.MergedDictionaries.Sum(d => d.Count(r => r.Value is Xamarin.Forms.Color))}");
         Console.WriteLine($"User agent: {container.GetRequiredService<IServerSettings>().UserAgent}");
         Console.WriteLine($"Display: {display.GetWidth()}x{display.GetHeight()}");
+        Console.WriteLine($"Culture: {container.GetRequiredService<ILocalize>().GetCurrentCultureInfo().Name}");
         foreach (var element in new VisualElement[] { new Entry(), new Picker() })
         {
             var renderer = Platform.CreateRendererWithContext(element, activity);

@@ -106,17 +106,17 @@ namespace SppMobile.Tests
         [InlineData("de_CH.UTF-8", "de-CH")]
         [InlineData("zh_XX", "zh-CN")]
         [InlineData("xx_YY", "en")]
-        public void LocalizationServiceMapsAndroidLocales(string lang, string culture)
+        public void LocalizationServiceMapsAndroidLocales(string locale, string culture)
         {
-            var saved = Environment.GetEnvironmentVariable("LANG");
+            var saved = Environment.GetEnvironmentVariable("ANDROID_LOCALE");
             try
             {
-                Environment.SetEnvironmentVariable("LANG", lang);
+                Environment.SetEnvironmentVariable("ANDROID_LOCALE", locale);
                 Assert.Equal(culture, new LocalizationService(new BrandStringLocalizer()).GetCurrentCultureInfo().Name);
             }
             finally
             {
-                Environment.SetEnvironmentVariable("LANG", saved);
+                Environment.SetEnvironmentVariable("ANDROID_LOCALE", saved);
             }
         }
     }
