@@ -840,6 +840,18 @@ namespace Java.Lang
             ["http.agent"] = $"Dalvik/2.1.0 (Linux; U; Android {Android.OS.Build.VERSION.Release})",
         };
 
+        /// <summary>As Android sets the proxy properties from the device's http_proxy setting: $ANDROID_HTTP_PROXY (host:port).</summary>
+        static JavaSystem()
+        {
+            var proxy = System.Environment.GetEnvironmentVariable("ANDROID_HTTP_PROXY");
+            var colon = proxy?.LastIndexOf(':') ?? -1;
+            if (colon > 0)
+            {
+                Properties["http.proxyHost"] = proxy[..colon];
+                Properties["http.proxyPort"] = proxy[(colon + 1)..];
+            }
+        }
+
         public static string GetProperty(string key)
         {
             lock (Properties) { return Properties.TryGetValue(key, out var value) ? value : null; }
