@@ -115,7 +115,7 @@ namespace SppMobile.Tests
             try
             {
                 var info = Queue(SecurePrinter, PrintAttributes.MediaSize.IsoA4);
-                Until(() => Cups.Jobs().Last()["job-id"].GetSingleValue<Integer>().Value > before && Is(info, PrintJobInfo.StateStarted));
+                Until(() => Cups.Jobs().LastOrDefault()?["job-id"].GetSingleValue<Integer>().Value > before && Is(info, PrintJobInfo.StateStarted));
                 Thread.Sleep(2000); // past the service's first status poll: a cancel during a poll fails the job instead
 
                 _service.DispatchRequestCancelPrintJob(new PrintJob(info, null));
