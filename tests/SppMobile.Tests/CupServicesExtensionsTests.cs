@@ -109,7 +109,7 @@ namespace SppMobile.Tests
             var members = attributes.Single(a => a.Name == "media-col").GetSingleValue<CollectionValue>().Members;
             Assert.Equal(new[] { "media-size-name", "media-right-margin", "media-left-margin", "media-top-margin", "media-bottom-margin" }, members.Select(m => m.Name));
             Assert.Equal("na_letter_8.5x11in", ((Keyword)members[0].Values[0]).Value);
-            Assert.Equal(new[] { 30, 10, 20, 40 }, members.Skip(1).Select(m => ((Integer)m.Values[0]).Value));
+            Assert.Equal(new[] { 76, 25, 51, 102 }, members.Skip(1).Select(m => ((Integer)m.Values[0]).Value)); // hundredths of a millimetre
 
             var other = new PrintJobInfo
             {

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading;
 using Android.OS;
 using Android.Print;
@@ -46,7 +48,7 @@ namespace SppMobile.Tests
             File.WriteAllText(path, "%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj 2 0 obj<</Type/Pages/Kids[]/Count 0>>endobj\ntrailer<</Root 1 0 R>>\n%%EOF\n");
             var info = new PrintJobInfo
             {
-                PrinterId = new PrinterId(printerUrl),
+                PrinterId = printerUrl == null ? null : new PrinterId(printerUrl),
                 Copies = 2,
                 Attributes = new PrintAttributes(media, new PrintAttributes.Margins(0, 0, 0, 0), PrintColorMode.Monochrome, DuplexMode.LongEdge),
             };
@@ -55,6 +57,8 @@ namespace SppMobile.Tests
         }
 
         private static bool Is(PrintJobInfo info, int state) => info.State == state;
+
+        private static int LastJobId() => Cups.Jobs().LastOrDefault()?["job-id"].GetSingleValue<Integer>().Value ?? 0;
 
         [Fact]
         public void DiscoveryAddsTheQueueAndValidationKeepsIt()
@@ -110,23 +114,48 @@ namespace SppMobile.Tests
         {
             SignIn();
             Bind();
-            var before = Cups.Jobs().LastOrDefault()?["job-id"].GetSingleValue<Integer>().Value ?? 0;
+            var before = LastJobId();
             Cups.Run("cupsdisable");
             try
             {
                 var info = Queue(SecurePrinter, PrintAttributes.MediaSize.IsoA4);
-                Until(() => Cups.Jobs().LastOrDefault()?["job-id"].GetSingleValue<Integer>().Value > before && Is(info, PrintJobInfo.StateStarted));
-                Thread.Sleep(2000); // past the service's first status poll: a cancel during a poll fails the job instead
+                Until(() => LastJobId() > before && Is(info, PrintJobInfo.StateStarted));
+                Thread.Sleep(2000); // the service tracks the job once the server has answered the print request
 
                 _service.DispatchRequestCancelPrintJob(new PrintJob(info, null));
 
                 Until(() => Is(info, PrintJobInfo.StateCanceled));
                 Assert.Equal(7, Cups.Jobs().Last()["job-state"].GetSingleValue<Integer>().Value);
+
+                // The server ends the next job before the cancel arrives: it refuses the cancel, and the polling ends the job.
+                before = LastJobId();
+                var printed = Queue(SecurePrinter, PrintAttributes.MediaSize.IsoA4);
+                Until(() => LastJobId() > before && Is(printed, PrintJobInfo.StateStarted));
+                Thread.Sleep(2000); // past the first status poll, which finds the job held
+                Cups.Run("cupsenable");
+                Until(() => Cups.Jobs().Last()["job-state"].GetSingleValue<Integer>().Value == 9);
+
+                _service.DispatchRequestCancelPrintJob(new PrintJob(printed, null));
+
+                Until(() => Is(printed, PrintJobInfo.StateCompleted));
             }
             finally
             {
                 Cups.Run("cupsenable");
             }
+        }
+
+        [Fact]
+        public void TrackingStoppedDuringTheRequestLoadsCapabilitiesWhenStartedAgain()
+        {
+            SignIn();
+            var session = Bind();
+            var printer = Discover(session);
+            session.OnStartPrinterStateTracking(printer.Id);
+            session.OnStopPrinterStateTracking(printer.Id);
+            Thread.Sleep(1000); // the stopped request ends
+
+            Assert.Equal("iso_a4_210x297mm", TrackState(session, printer).DefaultMediaSize.Id);
         }
 
         [Fact]
@@ -172,6 +201,23 @@ namespace SppMobile.Tests
             Assert.StartsWith($"Print job {info.Id} failed: ", info.StateReason);
             Assert.Contains("text/plain", info.StateReason);
             Assert.Contains("Toast: " + info.StateReason, Output.ToString());
+        }
+
+        [Fact]
+        public void JobWithoutPrinterOrServerFails()
+        {
+            SignIn();
+            Bind();
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            closed.Stop();
+
+            var noPrinter = Queue(null, PrintAttributes.MediaSize.IsoA4);
+            var noServer = Queue(new UriBuilder(SecurePrinter) { Port = ((IPEndPoint)closed.LocalEndpoint).Port }.ToString(), PrintAttributes.MediaSize.IsoA4);
+
+            Assert.Equal("Invalid printer Id.", noPrinter.StateReason);
+            Until(() => Is(noServer, PrintJobInfo.StateFailed));
+            Assert.Contains("refused", noServer.StateReason);
         }
 
         [Fact]

@@ -105,7 +105,7 @@ namespace Evritro.Mobile.SppMobile.Droid.Common.Services
 
         protected override async void OnPrintJobQueued(PrintJob printJob)
         {
-            _logger.LogDebug("OnPrintJobQueued:" + printJob.Info.PrinterId.LocalId);
+            _logger.LogDebug("OnPrintJobQueued:" + printJob.Info.PrinterId?.LocalId);
 
             var jobInfo = printJob.Info;
             var printerId = jobInfo.PrinterId;
@@ -147,6 +147,8 @@ namespace Evritro.Mobile.SppMobile.Droid.Common.Services
             catch (Exception e)
             {
                 _logger.LogError(e, "Failed to submit print job.");
+
+                printJob.Fail(e.Message);
             }
             finally
             {
@@ -181,12 +183,12 @@ namespace Evritro.Mobile.SppMobile.Droid.Common.Services
 
                 var tracking = _jobs[printJob];
 
+                await _ippService.CancelJobAsync(printJob.Info.PrinterUri(), tracking.JobId);
+
                 if (!tracking.CancellationTokenSource.IsCancellationRequested)
                 {
                     tracking.CancellationTokenSource.Cancel();
                 }
-
-                await _ippService.CancelJobAsync(printJob.Info.PrinterUri(), tracking.JobId);
 
                 _jobs.Remove(printJob);
 

@@ -341,10 +341,10 @@ namespace Evritro.Mobile.SppMobile.Droid.Common.Extensions
             var mediaCol = new IIppAttributeValue[]
             {
                 new MemberName(IppAttributeTag.Job, "media-size-name", new Keyword(attributes!.GetMediaSize()!.Id!)),
-                new MemberName(IppAttributeTag.Job, "media-right-margin", new Integer(attributes.MinMargins!.RightMils)),
-                new MemberName(IppAttributeTag.Job, "media-left-margin", new Integer(attributes.MinMargins!.LeftMils)),
-                new MemberName(IppAttributeTag.Job, "media-top-margin", new Integer(attributes.MinMargins!.TopMils)),
-                new MemberName(IppAttributeTag.Job, "media-bottom-margin", new Integer(attributes.MinMargins!.BottomMils)),
+                new MemberName(IppAttributeTag.Job, "media-right-margin", new Integer((int)Math.Round(attributes.MinMargins!.RightMils * 100 / MM_IN_MILS))),
+                new MemberName(IppAttributeTag.Job, "media-left-margin", new Integer((int)Math.Round(attributes.MinMargins!.LeftMils * 100 / MM_IN_MILS))),
+                new MemberName(IppAttributeTag.Job, "media-top-margin", new Integer((int)Math.Round(attributes.MinMargins!.TopMils * 100 / MM_IN_MILS))),
+                new MemberName(IppAttributeTag.Job, "media-bottom-margin", new Integer((int)Math.Round(attributes.MinMargins!.BottomMils * 100 / MM_IN_MILS))),
             };
 
             var requestAttributes = new List<IppAttribute>

@@ -272,10 +272,16 @@ namespace Evritro.Mobile.SppMobile.Droid.Common.Services
                 var stateTracking = new CancellationTokenSource();
                 _ippPrintersStateTracking[printerId] = stateTracking;
 
-                var attributeCollection =
-                    await _ippService.GetPrinterAttributesAsync(new Uri(printerUrl), stateTracking.Token);
-                
-                _ippPrintersStateTracking.Remove(printerId);
+                IppAttributeCollection attributeCollection;
+                try
+                {
+                    attributeCollection =
+                        await _ippService.GetPrinterAttributesAsync(new Uri(printerUrl), stateTracking.Token);
+                }
+                finally
+                {
+                    _ippPrintersStateTracking.Remove(printerId);
+                }
 
                 printerAttributes = attributeCollection.ToPrinterAttributes();
 
