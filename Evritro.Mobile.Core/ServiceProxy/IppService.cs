@@ -141,9 +141,9 @@ namespace Evritro.Mobile.ServiceProxy
             });
         }
 
-        /// <summary>ipp:// is HTTP on port 631 unless the URI names a port.</summary>
-        private static Uri ToHttp(Uri uri) => uri.Scheme == "ipp"
-            ? new UriBuilder(uri) { Scheme = "http", Port = uri.Port < 0 ? 631 : uri.Port }.Uri
+        /// <summary>ipp:// is HTTP and ipps:// is HTTPS, on port 631 unless the URI names a port.</summary>
+        private static Uri ToHttp(Uri uri) => uri.Scheme is "ipp" or "ipps"
+            ? new UriBuilder(uri) { Scheme = uri.Scheme == "ipps" ? "https" : "http", Port = uri.Port < 0 ? 631 : uri.Port }.Uri
             : uri;
     }
 }

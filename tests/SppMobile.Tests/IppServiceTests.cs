@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -29,22 +30,34 @@ namespace SppMobile.Tests
                 var services = Startup.Init((ctx, s) => s.ConfigDroidCommon(), _ => { });
                 services.GetRequiredService<IServerSettings>().SetDefaultUserAgent("Agent/1.0");
 
-                var call = services.GetRequiredService<IIppService>().GetPrintersAsync("customer-1", CancellationToken.None);
-                using var connection = await proxy.AcceptTcpClientAsync(new CancellationTokenSource(10000).Token);
-                var stream = connection.GetStream();
-                var head = new StringBuilder();
-                while (!head.ToString().EndsWith("\r\n\r\n"))
+                var ippService = services.GetRequiredService<IIppService>();
+                async Task<string> Answer(Task call, string status)
                 {
-                    head.Append((char)stream.ReadByte());
+                    using var connection = await proxy.AcceptTcpClientAsync(new CancellationTokenSource(10000).Token);
+                    var stream = connection.GetStream();
+                    var head = new StringBuilder();
+                    while (!head.ToString().EndsWith("\r\n\r\n"))
+                    {
+                        head.Append((char)stream.ReadByte());
+                    }
+
+                    await stream.WriteAsync(Encoding.ASCII.GetBytes($"HTTP/1.1 {status}\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"));
+                    return head.ToString();
                 }
 
-                await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 401 Unauthorized\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"));
+                var call = ippService.GetPrintersAsync("customer-1", CancellationToken.None);
+                var head = await Answer(call, "401 Unauthorized");
                 var error = await Assert.ThrowsAsync<IppResponseException>(() => call);
 
-                Assert.StartsWith("POST http://printers.example:631/ HTTP/1.1\r\n", head.ToString());
-                Assert.Contains("User-Agent: Agent/1.0\r\n", head.ToString());
-                Assert.Contains("Content-Type: application/ipp\r\n", head.ToString());
+                Assert.StartsWith("POST http://printers.example:631/ HTTP/1.1\r\n", head);
+                Assert.Contains("User-Agent: Agent/1.0\r\n", head);
+                Assert.Contains("Content-Type: application/ipp\r\n", head);
                 Assert.True(error.IsUnAuthorizedException());
+
+                // a printer that the server lists with the secure scheme is asked over HTTPS
+                var secure = ippService.GetPrinterAttributesAsync(new System.Uri("ipps://printers.example/printers/secure"), CancellationToken.None);
+                Assert.StartsWith("CONNECT printers.example:631 HTTP/1.1\r\n", await Answer(secure, "502 Bad Gateway"));
+                await Assert.ThrowsAsync<HttpRequestException>(() => secure);
             }
             finally
             {
