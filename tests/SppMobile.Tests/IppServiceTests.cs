@@ -31,7 +31,7 @@ namespace SppMobile.Tests
                 services.GetRequiredService<IServerSettings>().SetDefaultUserAgent("Agent/1.0");
 
                 var ippService = services.GetRequiredService<IIppService>();
-                async Task<string> Answer(Task call, string status)
+                async Task<string> Answer(string status)
                 {
                     using var connection = await proxy.AcceptTcpClientAsync(new CancellationTokenSource(10000).Token);
                     var stream = connection.GetStream();
@@ -46,7 +46,7 @@ namespace SppMobile.Tests
                 }
 
                 var call = ippService.GetPrintersAsync("customer-1", CancellationToken.None);
-                var head = await Answer(call, "401 Unauthorized");
+                var head = await Answer("401 Unauthorized");
                 var error = await Assert.ThrowsAsync<IppResponseException>(() => call);
 
                 Assert.StartsWith("POST http://printers.example:631/ HTTP/1.1\r\n", head);
@@ -56,7 +56,7 @@ namespace SppMobile.Tests
 
                 // a printer that the server lists with the secure scheme is asked over HTTPS
                 var secure = ippService.GetPrinterAttributesAsync(new System.Uri("ipps://printers.example/printers/secure"), CancellationToken.None);
-                Assert.StartsWith("CONNECT printers.example:631 HTTP/1.1\r\n", await Answer(secure, "502 Bad Gateway"));
+                Assert.StartsWith("CONNECT printers.example:631 HTTP/1.1\r\n", await Answer("502 Bad Gateway"));
                 await Assert.ThrowsAsync<HttpRequestException>(() => secure);
             }
             finally
