@@ -408,7 +408,7 @@ namespace Evritro.Mobile.SppMobile.Droid.Common.Extensions
             if (match.Success)
             {
 #pragma warning disable CA1416
-                var mediaSize = GetLabel(value)?.GetLabel(context!.PackageManager!);
+                var label = GetPredefinedMediaSize(value)?.GetLabel(context!.PackageManager!);
 
                 try
                 {
@@ -433,12 +433,12 @@ namespace Evritro.Mobile.SppMobile.Droid.Common.Extensions
                             return null;
                     }
 
-                    if (string.IsNullOrEmpty(mediaSize))
+                    if (string.IsNullOrEmpty(label))
                     {
-                        mediaSize = match.Groups[1].Value;
+                        label = match.Groups[1].Value;
                     }
 
-                    return new PrintAttributes.MediaSize(value, mediaSize, (int)Math.Round(width), (int)Math.Round(height));
+                    return new PrintAttributes.MediaSize(value, label, (int)Math.Round(width), (int)Math.Round(height));
                 }
 #pragma warning restore CA1416
                 catch
@@ -456,7 +456,7 @@ namespace Evritro.Mobile.SppMobile.Droid.Common.Extensions
         /// <param name="value">The value.</param>
         /// <returns>The <see cref="PrintAttributes.MediaSize"/> for the <paramref name="value"/> or <c>null</c> if it could not be determined.</returns>
 #pragma warning disable CA1416
-        private static PrintAttributes.MediaSize? GetLabel(string value)
+        private static PrintAttributes.MediaSize? GetPredefinedMediaSize(string value)
         {
             if (value.StartsWith("ISO_A0", StringComparison.OrdinalIgnoreCase))
             {
