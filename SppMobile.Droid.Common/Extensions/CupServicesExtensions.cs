@@ -297,7 +297,7 @@ namespace Evritro.Mobile.SppMobile.Droid.Common.Extensions
                 {
                     var dpi = printerAttributes.DpiSupported[index];
 
-                    capabilitiesInfo.AddResolution(new PrintAttributes.Resolution(string.Format("{0}", index), $"{dpi}x{dpi} dpi", dpi, dpi), false);
+                    capabilitiesInfo.AddResolution(new PrintAttributes.Resolution(index.ToString(), $"{dpi}x{dpi} dpi", dpi, dpi), false);
                 }
 
                 capabilitiesInfo.SetColorModes(printerAttributes.ColorModeSupported, printerAttributes.ColorModeDefault);

@@ -252,7 +252,7 @@ namespace Evritro.Mobile.SppMobile.Droid.Common.Services
 
             var jobResponse = await _ippService.PrintJobAsync(printJobInfo.PrinterUri(), printJobInfo.GetPrintJobAttributes(jobName), memStream);
 
-            return (int)jobResponse.JobId;
+            return jobResponse.JobId;
         }
 
         private async Task StartPolling(PrintJob printJob, CancellationToken token)
