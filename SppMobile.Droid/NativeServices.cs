@@ -63,7 +63,7 @@ namespace Evritro.Mobile.SppMobile.Droid
         {
             var context = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
             var adminModeSwitch = new Android.Widget.Switch(context) { Text = AdminModeSwitchTitle, Checked = _settings.AdminModeEnabled };
-            adminModeSwitch.CheckedChange += Checkbox_CheckedChange;
+            adminModeSwitch.CheckedChange += AdminModeSwitch_CheckedChange;
 
             new Android.App.AlertDialog.Builder(context)
                 .SetTitle(Title)
@@ -73,7 +73,7 @@ namespace Evritro.Mobile.SppMobile.Droid
                 .Show();
         }
 
-        private void Checkbox_CheckedChange(object sender, Android.Widget.CompoundButton.CheckedChangeEventArgs e)
+        private void AdminModeSwitch_CheckedChange(object sender, Android.Widget.CompoundButton.CheckedChangeEventArgs e)
         {
             _settings.AdminModeEnabled = e.IsChecked;
         }
